@@ -2371,7 +2371,27 @@ namespace U8Portal.Data
 		/// <returns></returns>
 		public override int AddRole(int portalID, string roleName)
 		{
-			throw new Exception("No Implement");
+			SqlConnection myConnection = new SqlConnection(GetConnectionString());
+			SqlCommand myCommand = new SqlCommand("rb_AddRole", myConnection);
+			myCommand.CommandType = CommandType.StoredProcedure;
+
+			SqlParameter parPortalID = new SqlParameter("@PortalID", SqlDbType.Int, 4);
+			parPortalID.Value = portalID;
+			myCommand.Parameters.Add(parPortalID);
+
+			SqlParameter parRoleName = new SqlParameter("@RoleName", SqlDbType.NVarChar, 50);
+			parRoleName.Value = roleName;
+			myCommand.Parameters.Add(parRoleName);
+
+			SqlParameter parRoleID = new SqlParameter("@RoleID", SqlDbType.Int, 4);
+			parRoleID.Direction = ParameterDirection.Output;
+			myCommand.Parameters.Add(parRoleID);
+
+			myConnection.Open();
+			myCommand.ExecuteNonQuery();
+			myConnection.Close();
+
+			return (int)parRoleID.Value;
 		}
 
 		/// <summary>
@@ -2384,7 +2404,35 @@ namespace U8Portal.Data
 		/// <returns></returns>
 		public override int AddUser(string fullName, string email, string password, int portalID)
 		{
-			throw new Exception("No Implement");
+			SqlConnection myConnection = new SqlConnection(GetConnectionString());
+			SqlCommand myCommand = new SqlCommand("rb_AddUser", myConnection);
+			myCommand.CommandType = CommandType.StoredProcedure;
+
+			SqlParameter parPortalID = new SqlParameter("@PortalID", SqlDbType.Int, 4);
+			parPortalID.Value = portalID;
+			myCommand.Parameters.Add(parPortalID);
+
+			SqlParameter parName = new SqlParameter("@Name", SqlDbType.NVarChar, 50);
+			parName.Value = fullName;
+			myCommand.Parameters.Add(parName);
+
+			SqlParameter parEmail = new SqlParameter("@Email", SqlDbType.NVarChar, 100);
+			parEmail.Value = email;
+			myCommand.Parameters.Add(parEmail);
+
+			SqlParameter parPassword = new SqlParameter("@Password", SqlDbType.NVarChar, 40);
+			parPassword.Value = password;
+			myCommand.Parameters.Add(parPassword);
+
+			SqlParameter parUserID = new SqlParameter("@UserID", SqlDbType.Int, 4);
+			parUserID.Direction = ParameterDirection.Output;
+			myCommand.Parameters.Add(parUserID);
+
+			myConnection.Open();
+			myCommand.ExecuteNonQuery();
+			myConnection.Close();
+
+			return (int)parUserID.Value;
 		}
 
 		/// <summary>
@@ -2417,7 +2465,21 @@ namespace U8Portal.Data
 		/// <param name="userID">User ID</param>
 		public override void AddUserRole(int roleID, int userID)
 		{
-			throw new Exception("No Implement AddUserRole");
+			SqlConnection myConnection = new SqlConnection(GetConnectionString());
+			SqlCommand myCommand = new SqlCommand("rb_AddUserRole", myConnection);
+			myCommand.CommandType = CommandType.StoredProcedure;
+
+			SqlParameter parUserID = new SqlParameter("@UserID", SqlDbType.Int, 4);
+			parUserID.Value = userID;
+			myCommand.Parameters.Add(parUserID);
+
+			SqlParameter parRoleID = new SqlParameter("@RoleID", SqlDbType.Int, 4);
+			parRoleID.Value = roleID;
+			myCommand.Parameters.Add(parRoleID);
+
+			myConnection.Open();
+			myCommand.ExecuteNonQuery();
+			myConnection.Close();
 		}
 
 		/// <summary>

@@ -1,0 +1,11 @@
+namespace U8Portal.Logging
+{
+	/// <summary>
+	/// How serious a logged message is
+	/// </summary>
+	public enum LogLevel
+	{
+		Debug,
+		Error
+	}
+}
