@@ -7,7 +7,7 @@ using System.Text;
 /// <summary>A TDS type: T is the nullable wire type (fixed types mapped onto it), L its length.</summary>
 class Ty
 {
-	public int T, L, Scale;
+	public int T, L;
 	public bool Fixed;
 	public string Name;
 	public static readonly byte[] Coll = { 9, 4, 0xD0, 0, 0x34 };
@@ -15,15 +15,13 @@ class Ty
 	static readonly Dictionary<int, (int, int)> Fix = new()
 	{
 		[0x1F] = (0x1F, 0), [0x30] = (0x26, 1), [0x34] = (0x26, 2), [0x38] = (0x26, 4), [0x7F] = (0x26, 8),
-		[0x32] = (0x68, 1), [0x3B] = (0x6D, 4), [0x3E] = (0x6D, 8), [0x3D] = (0x6F, 8), [0x3A] = (0x6F, 4),
-		[0x3C] = (0x6E, 8), [0x7A] = (0x6E, 4),
+		[0x32] = (0x68, 1), [0x3E] = (0x6D, 8), [0x3D] = (0x6F, 8),
 	};
 
 	public Ty() { }
 	public Ty(int t, int l) { T = t; L = l; }
-	/// <summary>Types with a ushort length: (n)varchar, (n)char, varbinary, binary.</summary>
-	static bool Big(int t) => t >= 0xA5;
-	static bool Chars(int t) => t is 0xA7 or 0xAF or 0xE7 or 0xEF;
+	/// <summary>Types with a ushort length and a collation: (n)varchar, (n)char.</summary>
+	static bool Big(int t) => t >= 0xA7;
 	bool Plp => Big(T) && L == 0xFFFF;
 
 	public static Ty Read(byte[] m, ref int p)
@@ -37,16 +35,10 @@ class Ty
 		else if (Big(t.T))
 		{
 			t.L = m[p] | m[p + 1] << 8;
-			p += Chars(t.T) ? 7 : 2;
+			p += 7;
 		}
-		else if (t.T is 0x29 or 0x2A or 0x2B)
-			t.Scale = m[p++];
-		else if (t.T != 0x28)
-		{
+		else
 			t.L = m[p++];
-			if (t.T is 0x6A or 0x6C or 0x37 or 0x3F)
-				t.Scale = m[(p += 2) - 1];
-		}
 		return t;
 	}
 
@@ -91,28 +83,10 @@ class Ty
 			case 0x26: return n == 1 ? b[0] : n == 2 ? BitConverter.ToInt16(b) : n == 4 ? BitConverter.ToInt32(b) : BitConverter.ToInt64(b);
 			case 0x68: return b[0] != 0;
 			case 0x6D: return n == 4 ? BitConverter.ToSingle(b) : BitConverter.ToDouble(b);
-			case 0x6E: return (n == 4 ? BitConverter.ToInt32(b) : (long)BitConverter.ToInt32(b) << 32 | BitConverter.ToUInt32(b, 4)) / 10000m;
-			case 0x6F:
-				return n == 4 ? Epoch.AddDays(BitConverter.ToUInt16(b)).AddMinutes(BitConverter.ToUInt16(b, 2))
-					: Epoch.AddDays(BitConverter.ToInt32(b)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(b, 4) * 10 / 3.0));
+			case 0x6F: return Epoch.AddDays(BitConverter.ToInt32(b)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(b, 4) * 10 / 3.0));
 			case 0x24: return new Guid(b);
 			case 0xA7: case 0xAF: return Encoding.Latin1.GetString(b);
 			case 0xE7: case 0xEF: return Encoding.Unicode.GetString(b);
-			case 0xA5: case 0xAD: return b;
-			case 0x28: case 0x29: case 0x2A: case 0x2B:
-				int tb = T == 0x28 ? 0 : T == 0x29 ? n : T == 0x2A ? n - 3 : n - 5;
-				long u = 0;
-				for (int i = tb - 1; i >= 0; i--)
-					u = u << 8 | b[i];
-				u *= (long)Math.Pow(10, 7 - Scale);
-				if (T == 0x29)
-					return new TimeSpan(u);
-				return new DateTime((b[tb] | b[tb + 1] << 8 | b[tb + 2] << 16) * TimeSpan.TicksPerDay + u);
-			case 0x6A: case 0x6C: case 0x37: case 0x3F:
-				var x = new int[3];
-				for (int i = 1; i < n && i <= 12; i++)
-					x[(i - 1) / 4] |= b[i] << 8 * ((i - 1) % 4);
-				return new decimal(x[0], x[1], x[2], b[0] == 0, (byte)Scale);
 		}
 		throw new NotSupportedException($"TDS type 0x{T:X2} is not supported");
 	}
@@ -129,17 +103,14 @@ class Ty
 			: t == typeof(float) || t == typeof(double) || t == typeof(decimal) ? new Ty(0x6D, 8)
 			: t == typeof(DateTime) ? new Ty(0x6F, 8)
 			: t == typeof(Guid) ? new Ty(0x24, 16)
-			: t == typeof(byte[]) ? new Ty(0xA5, 0xFFFF)
 			: new Ty(0xE7, d.ColumnSize is int z && z <= 4000 ? 8000 : 0xFFFF);
 		y.Name = d.ColumnName;
 		return y;
 	}
 
 	/// <summary>The type an output parameter declared as this type is returned as.</summary>
-	public Ty Out() => T is 0x26 or 0x68 or 0x24 ? new Ty(T, L)
-		: T is 0x6F ? new Ty(T, 8)
-		: T is 0x6D or 0x6E or 0x6A or 0x6C ? new Ty(0x6D, 8)
-		: new Ty(T is 0xA5 or 0xAD ? 0xA5 : 0xE7, L == 0xFFFF ? 0xFFFF : 8000);
+	public Ty Out() => T is 0x26 or 0x68 or 0x24 or 0x6F or 0x6D ? new Ty(T, L)
+		: new Ty(0xE7, L == 0xFFFF ? 0xFFFF : 8000);
 
 	public void Info(W w)
 	{
@@ -149,8 +120,7 @@ class Ty
 		else
 		{
 			w.U16(L);
-			if (Chars(T))
-				w.Bs(Coll);
+			w.Bs(Coll);
 		}
 	}
 
@@ -160,11 +130,11 @@ class Ty
 	public void Put(W w, object v)
 	{
 		bool nul = v == null || v is DBNull;
-		if (v is byte[] bb && T != 0xA5)
+		if (v is byte[] bb)
 			v = Encoding.UTF8.GetString(bb);
 		if (Big(T))
 		{
-			var b = nul ? null : v as byte[] ?? Encoding.Unicode.GetBytes(Str(v));
+			var b = nul ? null : Encoding.Unicode.GetBytes(Str(v));
 			if (!Plp)
 			{
 				if (b?.Length > L)
@@ -200,7 +170,7 @@ class Ty
 				else w.B((int)i);
 				break;
 			case 0x68:
-				w.B((v is string s ? s is not ("" or "0") && !s.StartsWith('f') && !s.StartsWith('F') : Convert.ToBoolean(v)) ? 1 : 0);
+				w.B(Convert.ToBoolean(v) ? 1 : 0);
 				break;
 			case 0x6D: w.Bs(BitConverter.GetBytes(Convert.ToDouble(v, CultureInfo.InvariantCulture))); break;
 			case 0x24: w.Bs((v is Guid g ? g : Guid.Parse(Str(v))).ToByteArray()); break;
