@@ -323,7 +323,7 @@ CREATE OR REPLACE PROCEDURE sp_wj_CheckModuleDeploy(p_ModuleDefID VARCHAR(64))
 BEGIN
   SELECT m.ModuleID, m.TabID, m.ModuleTitle
   FROM rb_Modules m JOIN rb_ModuleDefinitions d ON d.ModuleDefID = m.ModuleDefID
-  WHERE d.GeneralModDefID = TRIM(BOTH '}' FROM TRIM(BOTH '{' FROM TRIM(p_ModuleDefID)))
+  WHERE d.GeneralModDefID = p_ModuleDefID
   ORDER BY m.ModuleID;
 END //
 
@@ -402,12 +402,8 @@ END //
 CREATE OR REPLACE PROCEDURE rb_AddUser(p_PortalID INT, p_Name VARCHAR(50), p_Email VARCHAR(100),
   p_Password VARCHAR(40), OUT p_UserID INT)
 BEGIN
-  IF EXISTS (SELECT 1 FROM rb_Users WHERE PortalID = p_PortalID AND Email = p_Email) THEN
-    SET p_UserID = -1;
-  ELSE
-    INSERT INTO rb_Users (PortalID, Name, Email, Password) VALUES (p_PortalID, p_Name, p_Email, p_Password);
-    SET p_UserID = LAST_INSERT_ID();
-  END IF;
+  INSERT INTO rb_Users (PortalID, Name, Email, Password) VALUES (p_PortalID, p_Name, p_Email, p_Password);
+  SET p_UserID = LAST_INSERT_ID();
 END //
 
 CREATE OR REPLACE PROCEDURE rb_AddUserRole(p_UserID INT, p_RoleID INT)
@@ -431,14 +427,13 @@ CREATE OR REPLACE PROCEDURE UpdateOnlineUser(p_UserID VARCHAR(100), p_PortalID I
   p_LastActiveDate DATETIME)
 BEGIN
   INSERT INTO rb_UsersOnline (UserID, PortalID, TabID, LastActiveDate)
-  VALUES (p_UserID, p_PortalID, p_TabID, IFNULL(p_LastActiveDate, NOW()))
-  ON DUPLICATE KEY UPDATE PortalID = p_PortalID, TabID = p_TabID,
-    LastActiveDate = IFNULL(p_LastActiveDate, NOW());
+  VALUES (p_UserID, p_PortalID, p_TabID, p_LastActiveDate)
+  ON DUPLICATE KEY UPDATE PortalID = p_PortalID, TabID = p_TabID, LastActiveDate = p_LastActiveDate;
 END //
 
 CREATE OR REPLACE PROCEDURE DeleteUsersOnline(p_Time INT)
 BEGIN
-  DELETE FROM rb_UsersOnline WHERE LastActiveDate < NOW() - INTERVAL IFNULL(p_Time, 0) MINUTE;
+  DELETE FROM rb_UsersOnline WHERE LastActiveDate < NOW() - INTERVAL p_Time MINUTE;
 END //
 
 DELIMITER ;
