@@ -47,7 +47,7 @@ namespace U8Portal.Helpers
 		}
 
 		/// <summary>
-		/// The key of the portal settings profile
+		/// The first part of the key of a user's portal settings profile; the user ID is the second
 		/// </summary>
 		public static string GetMisCacheKey()
 		{

@@ -2983,9 +2983,11 @@ namespace U8Portal.Data
 				try
 				{
 					myConnection.Open();
-					// ExecuteNonQuery returns rows affected summed over the whole batch, including
-					// deleted and inserted settings rows.
-					return (myCommand.ExecuteNonQuery() == 1);
+					// The batch's first statement is the definition update; its own count is the answer.
+					int updated = -1;
+					myCommand.StatementCompleted += delegate(object sender, StatementCompletedEventArgs e) { if (updated < 0) updated = e.RecordCount; };
+					myCommand.ExecuteNonQuery();
+					return (updated == 1);
 				}
 				catch (Exception ex)
 				{
@@ -3102,9 +3104,7 @@ namespace U8Portal.Data
 		{
 			Hashtable table = null;
 			
-			string key = U8Portal.Helpers.Bridge.GetMisCacheKey();
-			// The cache key does not include uid, so one user's settings are returned for whoever
-			// reads next until the entry is removed.
+			string key = U8Portal.Caching.CacheKeyManager.BuildCacheKey(U8Portal.Helpers.Bridge.GetMisCacheKey(), uid);
 			if(!CurrentCache.Exists(key))
 			{
 				table = new Hashtable();

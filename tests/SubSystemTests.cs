@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using System.Web;
 using SelsaRo.U8.Portal.Security.Components;
 using U8Portal.Caching;
-using U8Portal.Helpers;
 using Xunit;
 
 namespace U8Portal.Data.Tests
@@ -30,7 +29,8 @@ namespace U8Portal.Data.Tests
 
 				settings = new Hashtable();
 				settings["k3"] = "v3";
-				dp.UpdateUFSubSystemSettings("T14", "Ledger 2", "2.0", "apphost", "80", "http://app", "http://login", false, "d", settings);
+				Assert.True(dp.UpdateUFSubSystemSettings("T14", "Ledger 2", "2.0", "apphost", "80", "http://app", "http://login", false, "d", settings));
+				Assert.False(dp.UpdateUFSubSystemSettings("T14x", "None", "", "", "", "", "", true, "", new Hashtable()));
 				HttpRuntime.Cache.Remove(CacheKeyManager.BuildCacheKey("Function:GetUFSubSystems"));
 				HttpRuntime.Cache.Remove(CacheKeyManager.BuildCacheKey("Function:GetUFSubSystemSettings"));
 				DataRow definition = dp.GetUFSubSystems().Select("cSystemID = 'T14'")[0];
@@ -75,7 +75,7 @@ namespace U8Portal.Data.Tests
 			Host.Run("t15", () =>
 			{
 				DataProvider dp = DataProvider.Instance();
-				Host.Exec("delete from uf_Profile where UserId = 't15'; delete from rb_PortalSettings_Profile where UserID = 't15'; insert into rb_PortalSettings_Profile values (0, 't15', 'Skin', 'Blue')");
+				Host.Exec("delete from uf_Profile where UserId = 't15'; delete from rb_PortalSettings_Profile where UserID like 't15%'; insert into rb_PortalSettings_Profile values (0, 't15', 'Skin', 'Blue'), (0, 't15b', 'Skin', 'Green')");
 				dp.CreateProfile("t15", 0);
 				dp.UpdateProfile("t15", 0, "<profile />");
 				IDataReader profile = dp.GetProfile("t15", 0);
@@ -84,7 +84,9 @@ namespace U8Portal.Data.Tests
 				Assert.IsType<DateTime>(profile["CreatedDate"]);
 				profile.Close();
 
-				HttpRuntime.Cache.Remove(Bridge.GetMisCacheKey());
+				Assert.Equal("Blue", dp.GetPortalSettingsProfile("t15")["Skin"]);
+				// each user has an own entry in the cache
+				Assert.Equal("Green", dp.GetPortalSettingsProfile("t15b")["Skin"]);
 				Assert.Equal("Blue", dp.GetPortalSettingsProfile("t15")["Skin"]);
 			});
 		}
