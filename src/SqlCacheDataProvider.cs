@@ -168,9 +168,15 @@ namespace U8Portal.Data
 			IDataReader moduleDefs = pc.GetSolutionModuleDefinitions(solutionID);
 			// The reader holds its connection open until Close below, so all definitions are added
 			// first.
-			while (moduleDefs.Read())
-				pc.UpdateModuleDefinitions(new Guid(moduleDefs["GeneralModDefID"].ToString()), portalID, true);
-			moduleDefs.Close();
+			try
+			{
+				while (moduleDefs.Read())
+					pc.UpdateModuleDefinitions(new Guid(moduleDefs["GeneralModDefID"].ToString()), portalID, true);
+			}
+			finally
+			{
+				moduleDefs.Close();
+			}
 
 			// Role and user are only created when the portal keeps its own user base.
 			if (!useSingleUserBase)
@@ -1257,7 +1263,7 @@ namespace U8Portal.Data
 			parDescription.Value = description;
 			myCommand.Parameters.Add(parDescription);
 
-            SqlParameter parIsFixed = new SqlParameter("@IsFixed", SqlDbType.Bit, 1);
+            SqlParameter parIsFixed = new SqlParameter("@IsFixed", SqlDbType.VarChar, 1);
             parIsFixed.Value = IsFixed;
             myCommand.Parameters.Add(parIsFixed);
 
@@ -2310,12 +2316,12 @@ namespace U8Portal.Data
 		{
 			Hashtable table = GetAllUserDataFromCache();
 			Hashtable table1 = new Hashtable();
-			// Builds the reverse name-to-ID map on every call; two users with the same full name
-			// make Add throw.
+			// Builds the reverse name-to-ID map on every call; of two users with the same full name
+			// one is kept.
 			IDictionaryEnumerator it = table.GetEnumerator();
 			while (it.MoveNext())
 			{
-				table1.Add(it.Value, it.Key);
+				table1[it.Value] = it.Key;
 			}
 			object key = userName;
 			if (table1[key] != null)
@@ -2835,14 +2841,12 @@ namespace U8Portal.Data
 
 		public override DataTable GetUFSubSystemSettings(string sysId, string lang)
 		{
-			// The key ignores sysId and lang, so the first language loaded is returned for every
-			// later call.
-			string key = U8Portal.Caching.CacheKeyManager.BuildCacheKey("Function:GetUFSubSystemSettings");
+			// The key holds sysId and lang, so each system and language is cached on its own.
+			string key = U8Portal.Caching.CacheKeyManager.BuildCacheKey("Function:GetUFSubSystemSettings", sysId, lang);
 			DataTable result = null;
 			if (CurrentCache.GetCache(key) == null)
 			{
-				// sysId is not passed to the procedure; only lang is.
-				result = SqlHelperWrapper.ExecuteDataset("rb_GetSubSystemSettings", new object[] { lang }).Tables[0];
+				result = SqlHelperWrapper.ExecuteDataset("rb_GetSubSystemSettings", new object[] { sysId, lang }).Tables[0];
 				CurrentCache.Insert(key, result);
 			}
 			else
@@ -2918,7 +2922,8 @@ namespace U8Portal.Data
 				}
 				catch (Exception ex)
 				{
-					myTransaction.Rollback();
+					if (myTransaction != null)
+						myTransaction.Rollback();
 					throw ex;
 				}
 				finally

@@ -18,9 +18,10 @@ namespace U8Portal.Data.Tests
 				dp.DeleteModuleDefinition(g);
 
 				Assert.Equal(g, dp.AddGeneralModuleDefinitions(g, "T5 Module", "T5.ascx", "", "T5.dll", "T5.Module", false, true, "DP", 0, "", "", "", "first", "0", ""));
-				dp.UpdateGeneralModuleDefinitions(g, "T5 Renamed", "T5.ascx", "", "T5.dll", "T5.Module", true, true, "DP", 1, "", "", "", "second", "False");
+				dp.UpdateGeneralModuleDefinitions(g, "T5 Renamed", "T5.ascx", "", "T5.dll", "T5.Module", true, true, "DP", 1, "", "", "", "second", "1");
 				IDataReader one = dp.GetSingleModuleDefinition(g);
 				Assert.True(one.Read());
+				Assert.Equal(true, one["IsFixed"]);
 				Assert.Equal("T5 Renamed", one["FriendlyName"]);
 				Assert.Equal("second", one["Description"]);
 				one.Close();

@@ -32,13 +32,14 @@ namespace U8Portal.Data.Tests
 				Assert.True(dp.UpdateUFSubSystemSettings("T14", "Ledger 2", "2.0", "apphost", "80", "http://app", "http://login", false, "d", settings));
 				Assert.False(dp.UpdateUFSubSystemSettings("T14x", "None", "", "", "", "", "", true, "", new Hashtable()));
 				HttpRuntime.Cache.Remove(CacheKeyManager.BuildCacheKey("Function:GetUFSubSystems"));
-				HttpRuntime.Cache.Remove(CacheKeyManager.BuildCacheKey("Function:GetUFSubSystemSettings"));
 				DataRow definition = dp.GetUFSubSystems().Select("cSystemID = 'T14'")[0];
 				Assert.Equal("Ledger 2", definition["cSystemName"]);
 				Assert.Equal(false, definition["bIsAvailable"]);
 				DataRow[] rows = dp.GetUFSubSystemSettings("T14", "en-US").Select("cSystemID = 'T14'");
 				Assert.Single(rows);
 				Assert.Equal("v3", rows[0]["cSettingValue"]);
+				// each system and language is read on its own
+				Assert.Empty(dp.GetUFSubSystemSettings("T14x", "zh-CN").Rows);
 
 				Assert.Equal(2, dp.DeleteUFSubSystem("T14"));
 				one = dp.GetSingleUFSubSystemSettings("T14");

@@ -13,7 +13,7 @@ namespace U8Portal.Data.Tests
 			Host.Run("admin", () =>
 			{
 				DataProvider dp = DataProvider.Instance();
-				Host.Exec("delete from UFSystem.ua_user where cUser_Id like 't12%'; insert into UFSystem.ua_user values ('t12a', 'Alice Twelve', 'pw1'), ('t12b', 'Bob Twelve', 'pw2')");
+				Host.Exec("delete from UFSystem.ua_user where cUser_Id like 't12%'; insert into UFSystem.ua_user values ('t12a', 'Alice Twelve', 'pw1'), ('t12b', 'Bob Twelve', 'pw2'), ('t12c', 'Alice Twelve', 'pw3')");
 				Assert.True(dp.CheckUserWithPwd("t12a", "pw1"));
 				Assert.False(dp.CheckUserWithPwd("t12a", "pw2"));
 				dp.UpdateUserPwd("t12a", "pw9");
@@ -22,6 +22,8 @@ namespace U8Portal.Data.Tests
 
 				Assert.Equal("Alice Twelve", dp.GetUserFullNameByUserID("t12a"));
 				Assert.Equal("t12b", dp.GetUserIDByUserFullName("Bob Twelve"));
+				// two users may share a full name
+				Assert.Contains(dp.GetUserIDByUserFullName("Alice Twelve"), new[] { "t12a", "t12c" });
 				Assert.Equal("", dp.GetUserFullNameByUserID("t12z"));
 				Assert.Equal("", dp.GetUserIDByUserFullName("Nobody"));
 			});

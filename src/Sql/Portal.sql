@@ -411,14 +411,15 @@ BEGIN
   INSERT IGNORE INTO rb_UserRoles (UserID, RoleID) VALUES (p_UserID, p_RoleID);
 END //
 
--- Subsystems: every definition with each of its settings; one row with NULL settings if it has none.
+-- Subsystems: one definition with each of its settings; one row with NULL settings if it has none.
 
-CREATE OR REPLACE PROCEDURE rb_GetSubSystemSettings(p_Language VARCHAR(10))
+CREATE OR REPLACE PROCEDURE rb_GetSubSystemSettings(p_SystemID VARCHAR(50), p_Language VARCHAR(10))
 BEGIN
   SELECT d.cSystemID, d.cSystemName, d.cSystemVersion, d.cAppServerName, d.cAppServerPort,
     d.cAppServerURL, d.cLoginURL, d.bIsAvailable, d.cDescription, s.cSettingKey, s.cSettingValue
   FROM rb_SubSystemDefinitions d LEFT JOIN rb_SubSystemSettings s ON s.cSystemID = d.cSystemID
-  ORDER BY d.cSystemID, s.cSettingKey;
+  WHERE d.cSystemID = p_SystemID
+  ORDER BY s.cSettingKey;
 END //
 
 -- Online users
