@@ -158,20 +158,18 @@ namespace U8Portal.Data
 			int portalID;
 			DataProvider dp = DataProvider.Instance();
 
-			DataProvider pc = DataProvider.Instance();
-
 			// The portal row must exist before its module definitions, tabs and modules can refer
 			// to portalID.
 			portalID = this.AddPortal(portalAlias, portalName, portalPath);
 
 			// add all general module definitions supported by the solution
-			IDataReader moduleDefs = pc.GetSolutionModuleDefinitions(solutionID);
+			IDataReader moduleDefs = dp.GetSolutionModuleDefinitions(solutionID);
 			// The reader holds its connection open until Close below, so all definitions are added
 			// first.
 			try
 			{
 				while (moduleDefs.Read())
-					pc.UpdateModuleDefinitions(new Guid(moduleDefs["GeneralModDefID"].ToString()), portalID, true);
+					dp.UpdateModuleDefinitions(new Guid(moduleDefs["GeneralModDefID"].ToString()), portalID, true);
 			}
 			finally
 			{
@@ -183,12 +181,11 @@ namespace U8Portal.Data
 			{
 				// create a role called 'admin'
 				string adminName = "admin";
-				DataProvider up = DataProvider.Instance();
-				int roleID = up.AddRole(portalID, "admin");
+				int roleID = dp.AddRole(portalID, "admin");
 
 				// injects a user as member of 'admin' role
-				int userID = up.AddUser("admin", adminName, "admin", portalID);
-				up.AddUserRole(roleID, userID);
+				int userID = dp.AddUser("admin", adminName, "admin", portalID);
+				dp.AddUserRole(roleID, userID);
 			}
 
 			// add home tab
@@ -208,23 +205,23 @@ namespace U8Portal.Data
             Guid linksGuid = new Guid("{25E3290E-3B9A-4302-9384-9CA01243C00F}");
 
             //add admin modules
-			pc.UpdateModuleDefinitions(htmlGuid, portalID, true);
-			pc.UpdateModuleDefinitions(settingsGuid, portalID, true);
-			pc.AddModule(adminTabId, 1, "ContentPane", "Site Settings", pc.GetModuleDefinitionByGuid(portalID, settingsGuid), 0, "admin;", "Everyone;", "admin;", "admin;", "admin;", false, "", false, false, false);
-			pc.UpdateModuleDefinitions(tabsGuid, portalID, true);
-			pc.AddModule(adminTabId, 2, "ContentPane", "Tabs", pc.GetModuleDefinitionByGuid(portalID, tabsGuid), 0, "admin;", "Everyone;", "admin;", "admin;", "admin;", false, "", false, false, false);
-			pc.UpdateModuleDefinitions(rolesGuid, portalID, true);
-			pc.AddModule(adminTabId, 3, "ContentPane", "Security Roles", pc.GetModuleDefinitionByGuid(portalID, rolesGuid), 0, "admin;", "Everyone;", "admin;", "admin;", "admin;", false, "", false, false, false);
-			pc.UpdateModuleDefinitions(usersGuid, portalID, true);
-			pc.AddModule(adminTabId, 4, "ContentPane", "Manage Users", pc.GetModuleDefinitionByGuid(portalID, usersGuid), 0, "admin;", "Everyone;", "admin;", "admin;", "admin;", false, "", false, false, false);
-			pc.UpdateModuleDefinitions(modulesGuid, portalID, true);
-			pc.AddModule(adminTabId, 1, "RightPane", "Modules", pc.GetModuleDefinitionByGuid(portalID, modulesGuid), 0, "admin;", "Everyone;", "admin;", "admin;", "admin;", false, "", false, false, false);
+			dp.UpdateModuleDefinitions(htmlGuid, portalID, true);
+			dp.UpdateModuleDefinitions(settingsGuid, portalID, true);
+			dp.AddModule(adminTabId, 1, "ContentPane", "Site Settings", dp.GetModuleDefinitionByGuid(portalID, settingsGuid), 0, "admin;", "Everyone;", "admin;", "admin;", "admin;", false, "", false, false, false);
+			dp.UpdateModuleDefinitions(tabsGuid, portalID, true);
+			dp.AddModule(adminTabId, 2, "ContentPane", "Tabs", dp.GetModuleDefinitionByGuid(portalID, tabsGuid), 0, "admin;", "Everyone;", "admin;", "admin;", "admin;", false, "", false, false, false);
+			dp.UpdateModuleDefinitions(rolesGuid, portalID, true);
+			dp.AddModule(adminTabId, 3, "ContentPane", "Security Roles", dp.GetModuleDefinitionByGuid(portalID, rolesGuid), 0, "admin;", "Everyone;", "admin;", "admin;", "admin;", false, "", false, false, false);
+			dp.UpdateModuleDefinitions(usersGuid, portalID, true);
+			dp.AddModule(adminTabId, 4, "ContentPane", "Manage Users", dp.GetModuleDefinitionByGuid(portalID, usersGuid), 0, "admin;", "Everyone;", "admin;", "admin;", "admin;", false, "", false, false, false);
+			dp.UpdateModuleDefinitions(modulesGuid, portalID, true);
+			dp.AddModule(adminTabId, 1, "RightPane", "Modules", dp.GetModuleDefinitionByGuid(portalID, modulesGuid), 0, "admin;", "Everyone;", "admin;", "admin;", "admin;", false, "", false, false, false);
 
 			//add module for login
-			pc.UpdateModuleDefinitions(loginGuid, portalID, true);
+			dp.UpdateModuleDefinitions(loginGuid, portalID, true);
 			// Order -1 puts the login module ahead of modules using positive orders.
-			pc.AddModule(homeTabId, -1, "leftPane", "Login", pc.GetModuleDefinitionByGuid(portalID, loginGuid), 0, "admin;", "Unauthenticated Users;admin;", "admin;", "admin;", "admin;", false, "", false, false, false);
-			pc.UpdateModuleDefinitions(linksGuid, portalID, true);
+			dp.AddModule(homeTabId, -1, "leftPane", "Login", dp.GetModuleDefinitionByGuid(portalID, loginGuid), 0, "admin;", "Unauthenticated Users;admin;", "admin;", "admin;", "admin;", false, "", false, false, false);
+			dp.UpdateModuleDefinitions(linksGuid, portalID, true);
 
 			// create friendly folders
 			this.CreatePortalPath(portalPath);
@@ -489,7 +486,7 @@ namespace U8Portal.Data
             myCommand.Parameters.Add(parURLParam);
 
 			myConnection.Open();
-			int ret = myCommand.ExecuteNonQuery();
+			myCommand.ExecuteNonQuery();
 			myConnection.Close();
 			// Returns the GUID that was passed in, read back from the input parameter.
 			return new Guid(parGeneralModDefID.Value.ToString());
@@ -1528,7 +1525,7 @@ namespace U8Portal.Data
 		/// <returns>TabID</returns>
 		public override int AddFixTab(int tabID)
 		{
-			return (tabID);
+			return tabID;
 		}
 
 		/// <summary>
@@ -1722,8 +1719,7 @@ namespace U8Portal.Data
 			XmlDocument doc = new XmlDocument();
 			doc.LoadXml(profile);
 
-			int id = GetMaxModuleIDFromXmlDoc(doc);
-			return id;			
+			return GetMaxModuleIDFromXmlDoc(doc);			
 		}
 
 		/// <summary>
@@ -1737,8 +1733,7 @@ namespace U8Portal.Data
 			XmlDocument doc = new XmlDocument();
 			doc.LoadXml(profile);
             
-			int id = GetMaxTabIDFromXmlDoc(doc);
-			return id;
+			return GetMaxTabIDFromXmlDoc(doc);
 		}
 		#endregion
 
@@ -1798,8 +1793,6 @@ namespace U8Portal.Data
 			XmlDocument doc = new XmlDocument();
 			doc.LoadXml(profile);
 
-			string language = LanguageHelper.GetGurrentLang();
-
 			// The tab node is returned from a document local to this call; changing it does not
 			// persist unless the caller saves the profile.
 			XmlNode node = doc.SelectSingleNode("Tabs/Tab[@TabID=\"" + tabID + "\"]");
@@ -1821,7 +1814,6 @@ namespace U8Portal.Data
 		private NameValueCollection GetAllTab()
 		{
 			string key = U8Portal.Caching.CacheKeyManager.BuildCacheKey("AllTab");
-			string strSql = "select TabId,tabname,systemid from rb_tabs";
 			NameValueCollection navc = new NameValueCollection();
 			// Built once from the current user's tab profile and then shared through the cache;
 			// keys are SystemIDs, and several tabs with one SystemID collect under that key.
@@ -1885,7 +1877,6 @@ namespace U8Portal.Data
 			myCommand.ExecuteNonQuery();
 			myConnection.Close();
 
-			ArrayList tabs = new ArrayList();
 			XmlDocument xmlcrumb = new XmlDocument();
 			// Bare ampersands in the crumb XML are escaped before parsing; an already escaped
 			// &amp; becomes &amp;amp; and shows doubled.
@@ -2301,9 +2292,8 @@ namespace U8Portal.Data
 		public override string GetUserFullNameByUserID(string userID)
 		{
 			Hashtable table = GetAllUserDataFromCache();
-			object key = userID;
-			if (table[key] != null)
-				return table[key].ToString();
+			if (table[userID] != null)
+				return table[userID].ToString();
 			else return string.Empty;
 		}
 
@@ -2323,9 +2313,8 @@ namespace U8Portal.Data
 			{
 				table1[it.Value] = it.Key;
 			}
-			object key = userName;
-			if (table1[key] != null)
-				return table1[key].ToString();
+			if (table1[userName] != null)
+				return table1[userName].ToString();
 			else return string.Empty;
 		}
 
@@ -3663,8 +3652,7 @@ namespace U8Portal.Data
 
 			// tabId is always the literal 1 or a TabID attribute value, so int.Parse relies on
 			// TabIDs being numeric.
-			int id = int.Parse(tabId);
-			return id;
+			return int.Parse(tabId);
 		}
 
 		/// <summary>
@@ -3698,8 +3686,7 @@ namespace U8Portal.Data
 				}
 			}
 
-			int id = int.Parse(tabId);
-			return id;
+			return int.Parse(tabId);
 		}
         #endregion 
         #endregion
