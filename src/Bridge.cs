@@ -25,7 +25,7 @@ namespace U8Portal.Helpers
 		/// <summary>
 		/// The tabs of the current user's tab profile, in document order
 		/// </summary>
-		public static ArrayList BuilderFlatTabs()
+		public static ArrayList BuildFlatTabs()
 		{
 			XmlDocument doc = new XmlDocument();
 			doc.LoadXml(DataProvider.Instance().GetTabProfile(PortalSettings.CurrentUser.Identity.ID));

@@ -699,9 +699,9 @@ namespace U8Portal.Data
 
 			root.RemoveChild(m);
 
-			string profile2 = doc.OuterXml;
+			string newProfile = doc.OuterXml;
 
-			UpdateModuleProfile(uid, profile2);
+			UpdateModuleProfile(uid, newProfile);
 		}
 
 		/// <summary>
@@ -1342,9 +1342,9 @@ namespace U8Portal.Data
 			parPortalId.Value = portalID;
 			myCommand.Parameters.Add(parPortalId);
 
-			SqlParameter parPrefixActions = new SqlParameter("@ischecked", SqlDbType.Bit);
-			parPrefixActions.Value = ischecked;
-			myCommand.Parameters.Add(parPrefixActions);
+			SqlParameter parIsChecked = new SqlParameter("@ischecked", SqlDbType.Bit);
+			parIsChecked.Value = ischecked;
+			myCommand.Parameters.Add(parIsChecked);
 
 			myConnection.Open();
 			myCommand.ExecuteNonQuery();
@@ -1388,12 +1388,12 @@ namespace U8Portal.Data
 			XmlNode node = doc.SelectSingleNode("Modules/Module[@ModuleID=\"" + moduleID + "\"]/Settings");
 			if (node == null)
 			{
-				XmlNode node1 = doc.CreateElement("Settings");
-				// The Module node itself must exist; an unknown moduleID leaves node2 null and
+				XmlNode settings = doc.CreateElement("Settings");
+				// The Module node itself must exist; an unknown moduleID leaves module null and
 				// AppendChild throws.
-				XmlNode node2 = doc.SelectSingleNode("Modules/Module[@ModuleID=\"" + moduleID + "\"]");
+				XmlNode module = doc.SelectSingleNode("Modules/Module[@ModuleID=\"" + moduleID + "\"]");
 
-				node2.AppendChild(node1);
+				module.AppendChild(settings);
 			}
 
 			return doc;
@@ -1712,9 +1712,9 @@ namespace U8Portal.Data
 
 		private int GetMaxModuleID()
 		{
-			string equipedID = PortalSettings.CurrentUser.Identity.ID;
+			string uid = PortalSettings.CurrentUser.Identity.ID;
 
-			string profile = GetModuleProfile(equipedID);
+			string profile = GetModuleProfile(uid);
 
 			XmlDocument doc = new XmlDocument();
 			doc.LoadXml(profile);
@@ -1728,8 +1728,8 @@ namespace U8Portal.Data
 		/// <returns></returns>
 		public override int GetMaxTabID()
 		{
-			string aid = PortalSettings.CurrentUser.Identity.ID;
-			string profile = GetTabProfile(aid);
+			string uid = PortalSettings.CurrentUser.Identity.ID;
+			string profile = GetTabProfile(uid);
 			XmlDocument doc = new XmlDocument();
 			doc.LoadXml(profile);
             
@@ -1956,7 +1956,7 @@ namespace U8Portal.Data
 		/// <returns></returns>
 		public override ArrayList GetTabsParent(int portalID, int tabID, string lang, bool isMapOA)
 		{
-			ArrayList flatTab = U8Portal.Helpers.Bridge.BuilderFlatTabs();
+			ArrayList flatTab = U8Portal.Helpers.Bridge.BuildFlatTabs();
 			ArrayList TabsParent = new ArrayList();
 			foreach (TabItem ti in flatTab)
 			{
@@ -2052,10 +2052,10 @@ namespace U8Portal.Data
 			XmlNode node = doc.SelectSingleNode("Tabs/Tab[@TabID=\"" + TabId + "\"]/Settings");
 			if (node == null)
 			{
-				XmlNode node1 = doc.CreateElement("Settings");
-				XmlNode node2 = doc.SelectSingleNode("Tabs/Tab[@TabID=\"" + TabId + "\"]");
+				XmlNode settings = doc.CreateElement("Settings");
+				XmlNode tab = doc.SelectSingleNode("Tabs/Tab[@TabID=\"" + TabId + "\"]");
 
-				node2.AppendChild(node1);
+				tab.AppendChild(settings);
 			}
 
 			return doc;
@@ -2202,10 +2202,10 @@ namespace U8Portal.Data
 		{
 			string key = U8Portal.Caching.CacheKeyManager.BuildCacheKey("ModuleDefinitionAction");
 			string strSQL = "SELECT cModuleGUID,cActionName,cPermID FROM rb_ModuleDefaultActions";
-			Hashtable myTab = null;
+			Hashtable permIDs = null;
 			if(!CurrentCache.Exists(key))
 			{
-				myTab = new Hashtable();
+				permIDs = new Hashtable();
 
 				DataSet ds = SqlHelper.ExecuteDataset(GetConnectionString(),CommandType.Text, strSQL);
 				DataRowCollection drc = ds.Tables[0].Rows;
@@ -2214,17 +2214,17 @@ namespace U8Portal.Data
 					// The key is the trimmed lower-case module GUID, an underscore and the action
 					// name, e.g. a GUID g with action Edit gives g_Edit; a duplicate pair makes
 					// Hashtable.Add throw.
-					myTab.Add(drc[i]["cModuleGUID"].ToString().Trim().ToLower()+"_"+drc[i]["cActionName"].ToString(), drc[i]["cPermID"].ToString());
+					permIDs.Add(drc[i]["cModuleGUID"].ToString().Trim().ToLower()+"_"+drc[i]["cActionName"].ToString(), drc[i]["cPermID"].ToString());
 				}
 
-				CurrentCache.Insert(key, myTab);
+				CurrentCache.Insert(key, permIDs);
 			}
 			else
 			{
-				myTab = (Hashtable)CurrentCache.GetCache(key);
+				permIDs = (Hashtable)CurrentCache.GetCache(key);
 			}
 
-			return myTab;
+			return permIDs;
 		}
 
 		/// <summary>
@@ -2305,16 +2305,16 @@ namespace U8Portal.Data
 		public override string GetUserIDByUserFullName(string userName)
 		{
 			Hashtable table = GetAllUserDataFromCache();
-			Hashtable table1 = new Hashtable();
+			Hashtable userIDs = new Hashtable();
 			// Builds the reverse name-to-ID map on every call; of two users with the same full name
 			// one is kept.
 			IDictionaryEnumerator it = table.GetEnumerator();
 			while (it.MoveNext())
 			{
-				table1[it.Value] = it.Key;
+				userIDs[it.Value] = it.Key;
 			}
-			if (table1[userName] != null)
-				return table1[userName].ToString();
+			if (userIDs[userName] != null)
+				return userIDs[userName].ToString();
 			else return string.Empty;
 		}
 
@@ -2796,15 +2796,15 @@ namespace U8Portal.Data
 								   
 								   };
 
-			bool flag = false;
+			bool found = false;
 			IDataReader reader = SqlHelper.ExecuteReader(this.GetUFSystemConnectionString(), CommandType.Text, SQL, param);
 			// Any matching row means the user ID and password pair exists.
 			if (reader.Read())
 			{
-				flag = true;
+				found = true;
 			}
 			reader.Close();
-			return flag;
+			return found;
 		}
 		#endregion
 
@@ -2880,7 +2880,7 @@ namespace U8Portal.Data
 				command.Parameters.AddWithValue("@SystemID", SystemID ?? "");
 				// The settings batch is only run when CustomSettings has entries; otherwise it
 				// would have no SQL text.
-				bool autoCommit = false;
+				bool hasSettings = false;
 				int index = 0;
 				// CustomSettings must not be null; GetEnumerator on null throws before the
 				// connection opens.
@@ -2892,7 +2892,7 @@ namespace U8Portal.Data
 					command.Parameters.AddWithValue("@Key" + index, it.Key.ToString());
 					command.Parameters.AddWithValue("@Value" + index, it.Value.ToString());
 					index++;
-					autoCommit = true;
+					hasSettings = true;
 				}
 				try
 				{
@@ -2902,7 +2902,7 @@ namespace U8Portal.Data
 					myTransaction = myConnection.BeginTransaction();
 					myCommand.Transaction = myTransaction;
 					myCommand.ExecuteNonQuery();
-					if (autoCommit)
+					if (hasSettings)
 					{
 						command.Transaction = myTransaction;
 						command.ExecuteNonQuery();
@@ -3400,7 +3400,7 @@ namespace U8Portal.Data
 				}
                 else
                 {
-                    string sql3 = @"SELECT rb_Modules.ModuleID,
+                    string sql = @"SELECT rb_Modules.ModuleID,
                                     rb_Modules.TabID, 
                                     rb_Modules.ModuleDefID, 
                                     rb_Modules.ModuleOrder, 
@@ -3413,7 +3413,7 @@ namespace U8Portal.Data
                                     INNER JOIN rb_GeneralModuleDefinitions 
                                     ON rb_ModuleDefinitions.GeneralModDefID = rb_GeneralModuleDefinitions.GeneralModDefID";
 
-                    IDataReader reader = SqlHelperWrapper.ExecuteReader(CommandType.Text, sql3);
+                    IDataReader reader = SqlHelperWrapper.ExecuteReader(CommandType.Text, sql);
 
                     StringBuilder sb = new StringBuilder();
                     StringWriter sw = new StringWriter(sb);
@@ -3438,15 +3438,15 @@ namespace U8Portal.Data
 
                         // A second reader is opened for each module while the outer reader is
                         // still open, one extra query per row.
-                        IDataReader reader1 = GetModuleSettings(id);
-                        while (reader1.Read())
+                        IDataReader settingsReader = GetModuleSettings(id);
+                        while (settingsReader.Read())
                         {
                             xw.WriteStartElement("Setting");
-                            xw.WriteAttributeString("key", GetField(reader1["SettingName"]));
-                            xw.WriteAttributeString("value", GetField(reader1["SettingValue"]));
+                            xw.WriteAttributeString("key", GetField(settingsReader["SettingName"]));
+                            xw.WriteAttributeString("value", GetField(settingsReader["SettingValue"]));
                             xw.WriteEndElement();
                         }
-                        reader1.Close();
+                        settingsReader.Close();
 
                         // The first WriteEndElement closes Settings and the second closes Module;
                         // the order must match the start calls.
@@ -3514,7 +3514,7 @@ namespace U8Portal.Data
 				}
 				else
 				{
-					string sql5 = @"SELECT TabID,
+					string sql = @"SELECT TabID,
 									ParentTabID, 
 									TabOrder, 
 									PortalID, 
@@ -3527,7 +3527,7 @@ namespace U8Portal.Data
 									SystemID
 									FROM rb_Tabs";
 
-					IDataReader reader = SqlHelperWrapper.ExecuteReader(CommandType.Text, sql5);
+					IDataReader reader = SqlHelperWrapper.ExecuteReader(CommandType.Text, sql);
 
 					StringBuilder sb = new StringBuilder();
 					StringWriter sw = new StringWriter(sb);
@@ -3553,15 +3553,15 @@ namespace U8Portal.Data
 						xw.WriteAttributeString("SystemID", GetField(reader["SystemID"]));
 						xw.WriteStartElement("Settings");
 
-						IDataReader reader1 = GetTabSettings(id);
-						while (reader1.Read())
+						IDataReader settingsReader = GetTabSettings(id);
+						while (settingsReader.Read())
 						{
 							xw.WriteStartElement("Setting");
-							xw.WriteAttributeString("key", GetField(reader1["SettingName"]));
-							xw.WriteAttributeString("value", GetField(reader1["SettingValue"]));
+							xw.WriteAttributeString("key", GetField(settingsReader["SettingName"]));
+							xw.WriteAttributeString("value", GetField(settingsReader["SettingValue"]));
 							xw.WriteEndElement();
 						}
-						reader1.Close();
+						settingsReader.Close();
 
 						xw.WriteEndElement();
 						xw.WriteEndElement();
@@ -3584,7 +3584,7 @@ namespace U8Portal.Data
 		/// <returns></returns>
 		public override System.Collections.ArrayList GetTabIDTemplate()
 		{
-			ArrayList tables = new ArrayList();
+			ArrayList tabIDs = new ArrayList();
 			string key = U8Portal.Caching.CacheKeyManager.BuildCacheKey("Template_TabID");
 			if (!CurrentCache.Exists(key))
 			{
@@ -3592,22 +3592,22 @@ namespace U8Portal.Data
 				SqlDataReader myReader = SqlHelperWrapper.ExecuteReader(CommandType.Text, strsql);
 				while (myReader.Read())
 				{
-					if (!tables.Contains(myReader["TabID"].ToString()))
+					if (!tabIDs.Contains(myReader["TabID"].ToString()))
 					{
-						tables.Add(myReader["TabID"].ToString());
+						tabIDs.Add(myReader["TabID"].ToString());
 					}
 				}
 				myReader.Close();
 
 				// The template is the distinct TabIDs from rb_Tabs, shared by all users through
 				// the cache.
-				CurrentCache.SetCache(key, tables);
+				CurrentCache.SetCache(key, tabIDs);
 			}
 			else
 			{
-				tables = (ArrayList)CurrentCache.GetCache(key);
+				tabIDs = (ArrayList)CurrentCache.GetCache(key);
 			}
-			return tables;
+			return tabIDs;
 		}      
 
 		/// <summary>
@@ -3632,10 +3632,10 @@ namespace U8Portal.Data
 
 			XmlNodeList nodes = modDoc.SelectNodes(path);
 
-			string profile1 = GetTabProfile(uid);
+			string tabProfile = GetTabProfile(uid);
 
 			XmlDocument tabDoc = new XmlDocument();
-			tabDoc.LoadXml(profile1);
+			tabDoc.LoadXml(tabProfile);
 			// Falls back to tab 1 when the module is not found or every matching tab has children.
 			string tabId = "1";
 
@@ -3673,9 +3673,9 @@ namespace U8Portal.Data
 			LogHelper.Logger.Log(LogLevel.Debug, "XPath 表达示：" + path);
 			XmlNodeList nodes = modDoc.SelectNodes(path);
 
-			string profile1 = GetTabProfile(uid, connString);
+			string tabProfile = GetTabProfile(uid, connString);
 			XmlDocument tabDoc = new XmlDocument();
-			tabDoc.LoadXml(profile1);
+			tabDoc.LoadXml(tabProfile);
 			string tabId = "1";
 			foreach (XmlNode node in nodes)
 			{
